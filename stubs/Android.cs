@@ -109,8 +109,12 @@ namespace Android.Content
         internal string ResourceFile(int id)
         {
             var field = ResourceField(f => (int)f.GetValue(null) == id);
-            var folder = Path.Combine(AppContext.BaseDirectory, "Resources", field?.DeclaringType.Name.ToLowerInvariant() ?? "");
-            return field == null || !Directory.Exists(folder) ? null : Directory.GetFiles(folder, field.Name + ".*").FirstOrDefault();
+            if (field == null)
+            {
+                return null;
+            }
+            var folder = Path.Combine(AppContext.BaseDirectory, "Resources", field.DeclaringType.Name.ToLowerInvariant());
+            return Directory.Exists(folder) ? Directory.GetFiles(folder, field.Name + ".*").FirstOrDefault() : null;
         }
     }
 
